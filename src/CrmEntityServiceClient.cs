@@ -16,6 +16,7 @@ namespace Nordetra.ServiceModel.Channels.Crm
         public CrmEntityServiceClient(string url, string organizationName, NetworkCredential credentials) :
             base(url, new CustomBinding(new BindingElement[] { new CrmTransportBindingElement { OrganizationName = organizationName } }), credentials)
         {
+            _organizationName = organizationName;
         }
 
      

@@ -1,0 +1,64 @@
+using System;
+using Nordetra.ServiceModel.Query;
+using Xunit;
+
+namespace Nordetra.ServiceModel.Tests
+{
+    /// <summary>
+    /// Checks the $filter rules that CrmOnlineClient's saved-view lookup rests on.
+    /// </summary>
+    public class QueryStringParserTests
+    {
+        private static string Show(FilterNode node)
+        {
+            return node.Children.Count == 0 ? node.StringValue : "(" + Show(node.Children[0]) + " " + node.StringValue + " " + Show(node.Children[1]) + ")";
+        }
+
+        [Fact]
+        public void ComparisonBecomesOperatorWithPropertyAndLiteral()
+        {
+            var filter = new QueryStringParser("?$filter=name eq 'My view'&$top=5").Filter;
+            var comparison = Assert.Single(filter.Children);
+            Assert.Equal(FilterNodeType.OperatorComparison, comparison.Type);
+            Assert.Equal("eq", comparison.StringValue);
+            Assert.Equal(new[] { "name", "My view" }, new[] { comparison.Children[0].StringValue, comparison.Children[1].StringValue });
+        }
+
+        [Fact]
+        public void AndBindsTighterThanOrUnlessParenthesized()
+        {
+            var plain = new QueryStringParser("$filter=a eq 1 or b ne true and c gt 2").Filter.Children[0];
+            Assert.Equal(FilterNodeType.OperatorLogical, plain.Type);
+            Assert.Equal("((a eq 1) or ((b ne true) and (c gt 2)))", Show(plain));
+            var grouped = new QueryStringParser("$filter=(a eq 1 or b le null) and c lt 2").Filter.Children[0];
+            Assert.Equal("(((a eq 1) or (b le null)) and (c lt 2))", Show(grouped));
+        }
+
+        [Fact]
+        public void ValuesArePercentDecodedAndDoubledQuotesUnescaped()
+        {
+            var filter = new QueryStringParser("$filter=name%20eq%20'it''s%20%26%20or'").Filter;
+            Assert.Equal("it's & or", filter.Children[0].Children[1].StringValue);
+        }
+
+        [Fact]
+        public void NoFilterGivesNull()
+        {
+            Assert.Null(new QueryStringParser("?$top=1&name=x").Filter);
+            Assert.Null(new QueryStringParser("").Filter);
+        }
+
+        [Theory]
+        [InlineData("$filter=")]
+        [InlineData("$filter=name eq")]
+        [InlineData("$filter=name 'x'")]
+        [InlineData("$filter=a eq 1 and")]
+        [InlineData("$filter=(a eq 1")]
+        [InlineData("$filter=a eq 1)")]
+        [InlineData("$filter=name eq 'open")]
+        public void MalformedFilterThrows(string query)
+        {
+            Assert.Throws<FormatException>(() => new QueryStringParser(query));
+        }
+    }
+}
