@@ -4,8 +4,7 @@ using System.ServiceModel.Channels;
 namespace Nordetra.ServiceModel
 {
     /// <summary>
-    /// Base of the entity-service clients: holds the service address, the credentials and the
-    /// binding through which calls are sent.
+    /// Base of the entity-service clients: the service address, credentials and binding of calls.
     /// </summary>
     public class EntityServiceClient
     {

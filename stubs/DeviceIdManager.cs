@@ -1,6 +1,5 @@
 // Stand-in for the CRM SDK sample helper that registers this device with Windows Live ID, a
-// sign-in service that is not rebuilt here. It registers nothing: it only makes up a device name
-// and password so that CrmOnlineClient can run.
+// sign-in service that is not rebuilt: it registers nothing and makes up the device's credentials.
 using System;
 using System.ServiceModel.Description;
 

@@ -1,6 +1,4 @@
-using System.Linq;
 using System.Net;
-using System.ServiceModel.Channels;
 using Nordetra.ServiceModel.Channels.Crm;
 using Xunit;
 
@@ -11,22 +9,20 @@ namespace Nordetra.ServiceModel.Tests
     /// </summary>
     public class CrmEntityServiceClientTests
     {
-        private static string RequesterOrganization(Binding binding)
+        private static string RequesterOrganization(CrmEntityServiceClient client)
         {
-            return binding.CreateBindingElements().OfType<CrmTransportBindingElement>().Single().CreateRequester().OrganizationName;
+            return client.Binding.CreateBindingElements().Find<CrmTransportBindingElement>().CreateRequester().OrganizationName;
         }
 
         [Fact]
         public void ClientAndItsTransportTargetTheOrganization()
         {
-            var client = new CrmEntityServiceClient("http://localhost/crm", "Contoso", new NetworkCredential("user", "secret"));
-            Assert.Equal("Contoso", client.OrganizationName);
-            var element = (CrmTransportBindingElement)((CustomBinding)client.Binding).Elements.Single();
-            Assert.Equal("Contoso", element.CreateRequester().OrganizationName);
-            Assert.Equal("Contoso", RequesterOrganization(client.Binding));
+            var client = new CrmEntityServiceClient("http://localhost/crm", "Acme", new NetworkCredential("user", "secret"));
+            Assert.Equal("Acme", client.OrganizationName);
+            Assert.Equal("Acme", RequesterOrganization(client));
 
-            client.OrganizationName = "Fabrikam";
-            Assert.Equal("Fabrikam", RequesterOrganization(client.Binding));
+            client.OrganizationName = "Globex";
+            Assert.Equal("Globex", RequesterOrganization(client));
         }
     }
 }

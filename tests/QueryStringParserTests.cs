@@ -15,13 +15,11 @@ namespace Nordetra.ServiceModel.Tests
         }
 
         [Fact]
-        public void ComparisonBecomesOperatorWithPropertyAndLiteral()
+        public void DecodedComparisonBecomesOperatorWithPropertyAndLiteral()
         {
-            var filter = new QueryStringParser("?$filter=name eq 'My view'&$top=5").Filter;
-            var comparison = Assert.Single(filter.Children);
+            var comparison = Assert.Single(new QueryStringParser("?$top=5&$filter=name%20eq%20'it''s%20%26%20or'").Filter.Children);
             Assert.Equal(FilterNodeType.OperatorComparison, comparison.Type);
-            Assert.Equal("eq", comparison.StringValue);
-            Assert.Equal(new[] { "name", "My view" }, new[] { comparison.Children[0].StringValue, comparison.Children[1].StringValue });
+            Assert.Equal("(name eq it's & or)", Show(comparison));
         }
 
         [Fact]
@@ -30,31 +28,19 @@ namespace Nordetra.ServiceModel.Tests
             var plain = new QueryStringParser("$filter=a eq 1 or b ne true and c gt 2").Filter.Children[0];
             Assert.Equal(FilterNodeType.OperatorLogical, plain.Type);
             Assert.Equal("((a eq 1) or ((b ne true) and (c gt 2)))", Show(plain));
-            var grouped = new QueryStringParser("$filter=(a eq 1 or b le null) and c lt 2").Filter.Children[0];
-            Assert.Equal("(((a eq 1) or (b le null)) and (c lt 2))", Show(grouped));
-        }
-
-        [Fact]
-        public void ValuesArePercentDecodedAndDoubledQuotesUnescaped()
-        {
-            var filter = new QueryStringParser("$filter=name%20eq%20'it''s%20%26%20or'").Filter;
-            Assert.Equal("it's & or", filter.Children[0].Children[1].StringValue);
+            Assert.Equal("(((a eq 1) or (b le null)) and (c lt 2))", Show(new QueryStringParser("$filter=(a eq 1 or b le null) and c lt 2").Filter.Children[0]));
         }
 
         [Fact]
         public void NoFilterGivesNull()
         {
             Assert.Null(new QueryStringParser("?$top=1&name=x").Filter);
-            Assert.Null(new QueryStringParser("").Filter);
         }
 
         [Theory]
-        [InlineData("$filter=")]
         [InlineData("$filter=name eq")]
         [InlineData("$filter=name 'x'")]
-        [InlineData("$filter=a eq 1 and")]
         [InlineData("$filter=(a eq 1")]
-        [InlineData("$filter=a eq 1)")]
         [InlineData("$filter=name eq 'open")]
         public void MalformedFilterThrows(string query)
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
+using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Nordetra.ServiceModel.Query
 {
@@ -17,7 +18,7 @@ namespace Nordetra.ServiceModel.Query
         //Initializes a new instance of the QueryStringParser class.
         public QueryStringParser(string query)
         {
-            foreach (var pair in (query ?? "").TrimStart('?').Split('&'))
+            foreach (var pair in query.TrimStart('?').Split('&'))
             {
                 var parts = pair.Split(new[] { '=' }, 2);
                 if (Uri.UnescapeDataString(parts[0]) == "$filter")
@@ -30,11 +31,14 @@ namespace Nordetra.ServiceModel.Query
 
         private FilterNode ParseFilter(string filter)
         {
-            _tokens = Tokenize(filter);
+            // A string literal is a token in quotes, '' inside it standing for one quote; a lone quote is unclosed.
+            _tokens = Regex.Matches(filter, @"'(?:[^']|'')*'|'|[()]|[^\s()']+").Cast<Match>().Select(m => m.Value).ToList();
+            if (_tokens.Contains("'"))
+                throw new FormatException("Unclosed string in $filter.");
             _position = 0;
             var root = new FilterNode(FilterNodeType.Root, null, ParseOr());
             if (_position < _tokens.Count)
-                throw new FormatException("Unexpected '" + _tokens[_position] + "' in $filter.");
+                throw new FormatException("Unexpected text in $filter.");
             return root;
         }
 
@@ -75,7 +79,7 @@ namespace Nordetra.ServiceModel.Query
             if (_position >= _tokens.Count || _tokens[_position] == "(" || _tokens[_position] == ")")
                 throw new FormatException("Missing operand in $filter.");
             var token = _tokens[_position++];
-            return token.StartsWith("'") ? token.Substring(1) : token;
+            return token.StartsWith("'") ? token.Substring(1, token.Length - 2).Replace("''", "'") : token;
         }
 
         private bool Accept(string token)
@@ -84,43 +88,6 @@ namespace Nordetra.ServiceModel.Query
                 return false;
             _position++;
             return true;
-        }
-
-        private static List<string> Tokenize(string filter)
-        {
-            var tokens = new List<string>();
-            for (int i = 0; i < filter.Length;)
-            {
-                if (char.IsWhiteSpace(filter[i]))
-                    i++;
-                else if (filter[i] == '(' || filter[i] == ')')
-                    tokens.Add(filter[i++].ToString());
-                else if (filter[i] == '\'')
-                {
-                    // A string literal keeps its opening quote as a mark; '' inside it stands for one quote.
-                    var text = new StringBuilder("'");
-                    while (true)
-                    {
-                        int end = filter.IndexOf('\'', i + 1);
-                        if (end < 0)
-                            throw new FormatException("Unclosed string in $filter.");
-                        text.Append(filter, i + 1, end - i - 1);
-                        i = end + 1;
-                        if (i >= filter.Length || filter[i] != '\'')
-                            break;
-                        text.Append('\'');
-                    }
-                    tokens.Add(text.ToString());
-                }
-                else
-                {
-                    int start = i;
-                    while (i < filter.Length && !char.IsWhiteSpace(filter[i]) && "()'".IndexOf(filter[i]) < 0)
-                        i++;
-                    tokens.Add(filter.Substring(start, i - start));
-                }
-            }
-            return tokens;
         }
     }
 }
