@@ -3,8 +3,8 @@ using System.ServiceModel.Channels;
 namespace Nordetra.ServiceModel.Channels
 {
     /// <summary>
-    /// Transport binding element whose channels are typed by a sender, a receiver and a requester;
-    /// derived classes create the requester that carries each request.
+    /// Transport binding element typed by its sender, receiver and requester; derived classes create
+    /// the requester.
     /// </summary>
     public abstract class GenericTransportBindingElement<TSender, TReceiver, TRequester> : TransportBindingElement
     {

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 namespace Nordetra.ServiceModel.Query
 {
     /// <summary>
-    /// One node of a parsed $filter expression: the root, an and/or, a comparison, a property or a
-    /// literal.
+    /// One node of a parsed $filter expression.
     /// </summary>
     public class FilterNode
     {

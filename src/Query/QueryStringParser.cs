@@ -31,7 +31,7 @@ namespace Nordetra.ServiceModel.Query
 
         private FilterNode ParseFilter(string filter)
         {
-            // A string literal is a token in quotes, '' inside it standing for one quote; a lone quote is unclosed.
+            // Tokens: quoted strings ('' is one quote), a lone (unclosed) quote, parentheses and words.
             _tokens = Regex.Matches(filter, @"'(?:[^']|'')*'|'|[()]|[^\s()']+").Cast<Match>().Select(m => m.Value).ToList();
             if (_tokens.Contains("'"))
                 throw new FormatException("Unclosed string in $filter.");
