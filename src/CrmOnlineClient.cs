@@ -61,23 +61,24 @@ namespace Nordetra.ServiceModel.Channels.Crm
                 Criteria = fexpr
             }; 
             EntityCollection savedSearches;
-            // The proxy is disposed when this block ends, yet the field keeps the reference and
-            // Execute below still uses it.
+            ExecuteFetchResponse response;
             using (_serviceProxy = new OrganizationServiceProxy(_config.OrganizationUri, _config.HomeRealmUri, _config.Credentials, _config.DeviceCredentials))
+            {
                 savedSearches = _serviceProxy.RetrieveMultiple(queryExpression);
-            string fetchXml = "";
-            // Only the first matching view is used. With no match fetchXml stays empty and the
-            // fetch request gets an empty query.
-            foreach (Entity entity in savedSearches.Entities)
-            {
-                fetchXml = entity.Attributes["fetchxml"].ToString();
-                break;
+                string fetchXml = "";
+                // Only the first matching view is used. With no match fetchXml stays empty and the
+                // fetch request gets an empty query.
+                foreach (Entity entity in savedSearches.Entities)
+                {
+                    fetchXml = entity.Attributes["fetchxml"].ToString();
+                    break;
+                }
+                var fetchRequest = new ExecuteFetchRequest()
+                {
+                    FetchXml = fetchXml
+                };
+                response = (ExecuteFetchResponse)_serviceProxy.Execute(fetchRequest);
             }
-            var fetchRequest = new ExecuteFetchRequest()
-            {
-                FetchXml = fetchXml
-            };
-            var response = (ExecuteFetchResponse)_serviceProxy.Execute(fetchRequest);
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(response.FetchXmlResult);
             var rows = new ArrayList();
@@ -116,19 +117,22 @@ namespace Nordetra.ServiceModel.Channels.Crm
             // Same saved-view lookup as in Query; the two must stay in step so the column names
             // match the rows.
             EntityCollection savedSearches;
+            ExecuteFetchResponse response;
             using (_serviceProxy = new OrganizationServiceProxy(_config.OrganizationUri, _config.HomeRealmUri, _config.Credentials, _config.DeviceCredentials))
+            {
                 savedSearches = _serviceProxy.RetrieveMultiple(queryExpression);
-            string fetchXml = "";
-            foreach (Entity entity in savedSearches.Entities)
-            {
-                fetchXml = entity.Attributes["fetchxml"].ToString();
-                break;
+                string fetchXml = "";
+                foreach (Entity entity in savedSearches.Entities)
+                {
+                    fetchXml = entity.Attributes["fetchxml"].ToString();
+                    break;
+                }
+                var fetchRequest = new ExecuteFetchRequest()
+                {
+                    FetchXml = fetchXml
+                };
+                response = (ExecuteFetchResponse)_serviceProxy.Execute(fetchRequest);
             }
-            var fetchRequest = new ExecuteFetchRequest()
-            {
-                FetchXml = fetchXml
-            };
-            var response = (ExecuteFetchResponse)_serviceProxy.Execute(fetchRequest);
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(response.FetchXmlResult);
             var columns = new ArrayList();

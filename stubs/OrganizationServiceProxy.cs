@@ -15,7 +15,7 @@ namespace Microsoft.Xrm.Sdk.Client
     /// </summary>
     public class OrganizationServiceProxy : IDisposable
     {
-        private readonly XmlElement _organization;
+        private XmlElement _organization;
 
         //Initializes a new instance of the OrganizationServiceProxy class.
         public OrganizationServiceProxy(Uri uri, Uri homeRealmUri, ClientCredentials clientCredentials, ClientCredentials deviceCredentials)
@@ -62,9 +62,10 @@ namespace Microsoft.Xrm.Sdk.Client
             return response;
         }
 
-        //Does nothing: like the SDK's proxy, it still answers calls made after Dispose.
+        //Drops the organization's data, so later calls fail.
         public void Dispose()
         {
+            _organization = null;
         }
 
         private IEnumerable<XmlElement> Records(string entityName, IEnumerable<string[]> conditions)
